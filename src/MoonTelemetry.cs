@@ -1,12 +1,16 @@
 using Il2CppDummyDll;
 using Moon;
+using Moon.JsonBuilder;
 using Moon.Network.Web;
 using Moon.Telemetry.Web;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -140,7 +144,13 @@ public class MoonTelemetry {
     [Token(Token = "0x600004D")]
     [Address(RVA = "0x7EFAAC0", Offset = "0x7EF98C0", VA = "0x187EFAAC0")]
     public static string CleanName(string name) {
-        return null;
+        var clean = new StringBuilder(name.Length);
+        foreach (char c in name) {
+            if (char.IsLetterOrDigit(c) || c == '_') {
+                clean.Append(c);
+            }
+        }
+        return clean.ToString();
     }
 
     [Token(Token = "0x17000010")]
@@ -148,35 +158,65 @@ public class MoonTelemetry {
         [Token(Token = "0x600004E")]
         [Address(RVA = "0x7EFAB70", Offset = "0x7EF9970", VA = "0x187EFAB70")]
         get {
-            State c;
-            c = default(State);
-            return c;
+            return s_currentState;
         }
     }
 
     [Token(Token = "0x6000051")]
     [Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000")]
     private static void Init() {
+        if (s_isInited) {
+            return;
+        }
+        s_isInited = true;
+        Application.quitting += OnApplicationQuit;
+        AppDomain.CurrentDomain.DomainUnload += OnDomainUnload;
+        PlaymodeUpdateDelegate.Instance.Init();
+        PlaymodeUpdateDelegate.OnPlaymodeUpdate += PlaymodeUpdateSafe;
     }
 
     [Token(Token = "0x6000052")]
     [Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000")]
     private static void ChangeState(State state) {
+        s_currentState = state;
+        if (DEBUG && maelstromSettings.ShowLogs) {
+            Debug.Log("MoonTelemetry: " + state);
+        }
     }
 
     [Token(Token = "0x6000053")]
     [Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000")]
     private static void TryChangeState(State state) {
+        if (s_currentState != state) {
+            ChangeState(state);
+        }
     }
 
     [Token(Token = "0x6000054")]
     [Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000")]
     public static void StartThread() {
+        Init();
+        if (s_isThreadStarted) {
+            return;
+        }
+        s_isThreadStarted = true;
+        s_doThread = true;
+        s_onStartThread?.Invoke();
+        ChangeState(State.INIT);
+        m_moonTelemetryMainThread = new Thread(MoonTelemetryMain) { IsBackground = true, Name = "MoonTelemetry" };
+        m_moonTelemetryMainThread.Start();
     }
 
     [Token(Token = "0x6000055")]
     [Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000")]
     public static void StopThread() {
+        if (!s_isThreadStarted) {
+            return;
+        }
+        s_isThreadStarted = false;
+        s_doThread = false;
+        m_moonTelemetryMainThread.Join();
+        s_onStopThread?.Invoke();
     }
 
     [Token(Token = "0x17000011")]
@@ -184,19 +224,34 @@ public class MoonTelemetry {
         [Token(Token = "0x6000056")]
         [Address(RVA = "0x7EFABD0", Offset = "0x7EF99D0", VA = "0x187EFABD0")]
         get {
-            bool c;
-            c = default(bool);
-            return c;
+            return m_allowTelemetry;
         }
         [Token(Token = "0x6000057")]
         [Address(RVA = "0x7EFAC30", Offset = "0x7EF9A30", VA = "0x187EFAC30")]
         set {
+            m_allowTelemetry = value;
         }
     }
 
     [Token(Token = "0x6000058")]
     [Address(RVA = "0x7EFAC90", Offset = "0x7EF9A90", VA = "0x187EFAC90")]
     public static void Send(MoonTelemetryEvent moonTelemetryEvent) {
+        if (!m_allowTelemetry) {
+            return;
+        }
+        if (PlayFabSendingProxy.NewPostImpl) {
+            PlayFabSendingProxy.Send(moonTelemetryEvent);
+            return;
+        }
+        moonTelemetryEvent.SynchronousInitialize();
+        int typeID;
+        lock (typeIDTable) {
+            if (!typeIDTable.TryGetValue(moonTelemetryEvent.GetType(), out typeID)) {
+                typeID = typeIDTable.Count + 1;
+                typeIDTable.Add(moonTelemetryEvent.GetType(), typeID);
+            }
+        }
+        Post(typeID, CleanName(moonTelemetryEvent.Name), Interlocked.Increment(ref sequenceID), DateTime.UtcNow, moonTelemetryEvent);
     }
 
     /// <summary>
@@ -206,21 +261,96 @@ public class MoonTelemetry {
     [Token(Token = "0x6000059")]
     [Address(RVA = "0x7EFAD70", Offset = "0x7EF9B70", VA = "0x187EFAD70")]
     public static void Post(int typeID, string eventname, int sequenceID, DateTime timestampUTC, object payload) {
+        var maelstromEvent = new MaelstromEvent {
+            name = eventname,
+            typeId = typeID,
+            sequenceId = sequenceID,
+            timestampUtc = timestampUTC.ToString("o"),
+            body = payload
+        };
+        lock (postDataQueue) {
+            postDataQueue.Enqueue(maelstromEvent);
+            m_postDataQueueMaxCount = Math.Max(m_postDataQueueMaxCount, postDataQueue.Count);
+        }
     }
 
     [Token(Token = "0x600005A")]
     [Address(RVA = "0x7EFAFE0", Offset = "0x7EF9DE0", VA = "0x187EFAFE0")]
     private static void MoonTelemetryMain() {
+        while (s_doThread) {
+            try {
+                TryChangeState(State.POSTING);
+                lock (postDataQueue) {
+                    while (postDataQueue.Count > 0) {
+                        bufferDataQueue.Enqueue(postDataQueue.Dequeue());
+                    }
+                }
+                while (bufferDataQueue.Count > 0) {
+                    var posted = (MaelstromEvent)bufferDataQueue.Dequeue();
+                    if (pendingEvents.Count < maelstromSettings.MaxElementsInQueue) {
+                        ((MoonTelemetryEvent)posted.body).AsynchronousInitialize();
+                        pendingEvents.Enqueue(posted);
+                    }
+                }
+                m_pendingEventsMaxCount = Math.Max(m_pendingEventsMaxCount, pendingEvents.Count);
+                if (pendingEvents.Count == 0) {
+                    Sleep();
+                    continue;
+                }
+
+                ChangeState(State.BATCHING);
+                eventBatchBuilder.Clear().Append('[');
+                for (s_eventsInBatch = 0; s_eventsInBatch < maelstromSettings.MaxBatchSize && pendingEvents.Count > 0; s_eventsInBatch++) {
+                    var pending = pendingEvents.Dequeue();
+                    var slot = new Slot();
+                    ((ITelemetrySerializable)pending.body).Serialize(slot);
+                    pending.body = JsonNode.Parse(slot.ToString());
+                    eventBatchBuilder.Append(s_eventsInBatch == 0 ? "" : ",").Append(JsonSerializer.Serialize(pending, new JsonSerializerOptions { IncludeFields = true }));
+                }
+                var data = new SendRequestData(eventBatchBuilder.Append(']').ToString());
+
+                ChangeState(State.SENDING);
+                int successfulRequests = s_successfulRequests;
+                lock (requests) {
+                    requests.Add(data);
+                }
+                while (s_doThread && !data.Done) {
+                    if (data.ShouldRetry) {
+                        SetupTimeout(m_fail_delay);
+                        ChangeState(State.SENDING);
+                        data.ShouldRetry = false;
+                    }
+                    Sleep();
+                }
+                lock (requests) {
+                    requests.Remove(data);
+                }
+                SetupTimeout(s_successfulRequests > successfulRequests ? m_standard_delay : m_fail_delay);
+            }
+            catch (Exception e) {
+                lock (m_exceptions) {
+                    m_exceptions.Add(e.ToString());
+                }
+                Sleep();
+            }
+        }
     }
 
     [Token(Token = "0x600005B")]
     [Address(RVA = "0x7EFC650", Offset = "0x7EFB450", VA = "0x187EFC650")]
     private static void Sleep() {
+        Thread.Sleep(10);
     }
 
     [Token(Token = "0x600005C")]
     [Address(RVA = "0x7EFC660", Offset = "0x7EFB460", VA = "0x187EFC660")]
     private static void SetupTimeout(TimeSpan delay) {
+        m_delay = delay;
+        m_stopWatch.Restart();
+        ChangeState(State.TIMEOUT);
+        while (s_doThread && m_stopWatch.Elapsed < m_delay) {
+            Sleep();
+        }
     }
 
     /// <summary>
@@ -232,10 +362,12 @@ public class MoonTelemetry {
         [Token(Token = "0x600005D")]
         [Address(RVA = "0x7EFC760", Offset = "0x7EFB560", VA = "0x187EFC760")]
         add {
+            s_onStartThread += value;
         }
         [Token(Token = "0x600005E")]
         [Address(RVA = "0x7EFC870", Offset = "0x7EFB670", VA = "0x187EFC870")]
         remove {
+            s_onStartThread -= value;
         }
     }
 
@@ -244,31 +376,72 @@ public class MoonTelemetry {
         [Token(Token = "0x600005F")]
         [Address(RVA = "0x7EFC980", Offset = "0x7EFB780", VA = "0x187EFC980")]
         add {
+            s_onStopThread += value;
         }
         [Token(Token = "0x6000060")]
         [Address(RVA = "0x7EFCA90", Offset = "0x7EFB890", VA = "0x187EFCA90")]
         remove {
+            s_onStopThread -= value;
         }
     }
 
     [Token(Token = "0x6000061")]
     [Address(RVA = "0x7EFCBA0", Offset = "0x7EFB9A0", VA = "0x187EFCBA0")]
     private static void OnApplicationQuit() {
+        StopThread();
     }
 
     [Token(Token = "0x6000062")]
     [Address(RVA = "0x7EFCBF0", Offset = "0x7EFB9F0", VA = "0x187EFCBF0")]
     private static void OnDomainUnload(object obj, EventArgs args) {
+        StopThread();
     }
 
     [Token(Token = "0x6000063")]
     [Address(RVA = "0x7EFCC40", Offset = "0x7EFBA40", VA = "0x187EFCC40")]
     public static void PlaymodeUpdateSafe() {
+        try {
+            PlaymodeUpdate();
+        }
+        catch (Exception e) {
+            lock (m_exceptions) {
+                m_exceptions.Add(e.ToString());
+            }
+        }
     }
 
     [Token(Token = "0x6000064")]
     [Address(RVA = "0x7EFCC90", Offset = "0x7EFBA90", VA = "0x187EFCC90")]
     private static void PlaymodeUpdate() {
+        lock (requests) {
+            foreach (var data in requests) {
+                if (!data.Ready) {
+                    continue;
+                }
+                data.Send(callback => {
+                    int statusCode = DEBUG_RESPONSE_CODE != 0 ? DEBUG_RESPONSE_CODE : callback.Response.StatusCode;
+                    lock (m_responseCodesCount) {
+                        m_responseCodesCount.TryGetValue(statusCode, out int count);
+                        m_responseCodesCount[statusCode] = count + 1;
+                        m_totalSends++;
+                    }
+                    if (statusCode >= 200 && statusCode < 300) {
+                        s_successfulRequests++;
+                        data.Done = true;
+                        return;
+                    }
+                    s_failedRequests++;
+                    ShowResponseErrorLog(statusCode, data.RetryCount, callback.Error, callback.Request);
+                    if (data.RetryCount < maelstromSettings.RetryCount) {
+                        data.RetryCount++;
+                        data.ShouldRetry = true;
+                    }
+                    else {
+                        data.Done = true;
+                    }
+                });
+            }
+        }
     }
 
     [Token(Token = "0x6000065")]
@@ -276,6 +449,14 @@ public class MoonTelemetry {
     [Conditional("UNITY_EDITOR")]
     [Conditional("DEVELOPMENT_BUILD")]
     private static void ShowResponseErrorLog(int statusCode, int tryCount, Exception error, IRequest request) {
+        if (!maelstromSettings.ShowLogs) {
+            return;
+        }
+        errorMessageBuilder.Clear()
+            .Append("MoonTelemetry: the server answered ").Append(statusCode)
+            .Append(" to try ").Append(tryCount + 1).Append(": ").Append(error?.Message)
+            .AppendLine().Append(Encoding.UTF8.GetString(Decompress((byte[])request.DataReader.Body["events"])));
+        Debug.LogWarning(errorMessageBuilder.ToString());
     }
 
     /// <summary>
@@ -285,7 +466,11 @@ public class MoonTelemetry {
     [Token(Token = "0x6000066")]
     [Address(RVA = "0x7EFD320", Offset = "0x7EFC120", VA = "0x187EFD320")]
     private static byte[] Decompress(byte[] gzipData) {
-        return null;
+        var output = new MemoryStream();
+        using (var gzip = new GZipStream(new MemoryStream(gzipData), CompressionMode.Decompress)) {
+            gzip.CopyTo(output);
+        }
+        return output.ToArray();
     }
 
     [Token(Token = "0x17000012")]
@@ -293,9 +478,7 @@ public class MoonTelemetry {
         [Token(Token = "0x6000067")]
         [Address(RVA = "0x7EFD6A0", Offset = "0x7EFC4A0", VA = "0x187EFD6A0")]
         get {
-            int c;
-            c = default(int);
-            return c;
+            return m_totalSends;
         }
     }
 
@@ -304,9 +487,7 @@ public class MoonTelemetry {
         [Token(Token = "0x6000068")]
         [Address(RVA = "0x7EFD700", Offset = "0x7EFC500", VA = "0x187EFD700")]
         get {
-            int c;
-            c = default(int);
-            return c;
+            return m_pendingEventsMaxCount;
         }
     }
 
@@ -315,16 +496,18 @@ public class MoonTelemetry {
         [Token(Token = "0x6000069")]
         [Address(RVA = "0x7EFD760", Offset = "0x7EFC560", VA = "0x187EFD760")]
         get {
-            int c;
-            c = default(int);
-            return c;
+            return m_postDataQueueMaxCount;
         }
     }
 
     [Token(Token = "0x600006A")]
     [Address(RVA = "0x7EFD7C0", Offset = "0x7EFC5C0", VA = "0x187EFD7C0")]
     public static List<string> GetAndClearExceptions() {
-        return null;
+        lock (m_exceptions) {
+            var exceptions = new List<string>(m_exceptions);
+            m_exceptions.Clear();
+            return exceptions;
+        }
     }
 
     [Token(Token = "0x17000015")]
@@ -332,7 +515,7 @@ public class MoonTelemetry {
         [Token(Token = "0x600006B")]
         [Address(RVA = "0x7EFD860", Offset = "0x7EFC660", VA = "0x187EFD860")]
         get {
-            return null;
+            return m_responseCodesCount;
         }
     }
 
@@ -343,6 +526,26 @@ public class MoonTelemetry {
     [Token(Token = "0x600006C")]
     [Address(RVA = "0x7EFD8C0", Offset = "0x7EFC6C0", VA = "0x187EFD8C0")]
     static MoonTelemetry() {
+        postDataQueue = new Queue<object>();
+        bufferDataQueue = new Queue<object>();
+        pendingEvents = new Queue<MaelstromEvent>();
+        typeIDTable = new Dictionary<Type, int>();
+        requests = new List<SendRequestData>();
+        eventBatchBuilder = new StringBuilder();
+        errorMessageBuilder = new StringBuilder();
+        m_exceptions = new List<string>();
+        m_responseCodesCount = new Dictionary<int, int>();
+        m_stopWatch = new Stopwatch();
+        maelstromSettings = new EndPointSettings {
+            DelayBetweenBatches = 1f,
+            MaxWaitPeriod = 2f,
+            MaxBatchSize = 100,
+            MaxElementsInQueue = 1000,
+            RetryCount = 3,
+            ShowLogs = true
+        };
+        m_standard_delay = TimeSpan.FromSeconds(maelstromSettings.DelayBetweenBatches);
+        m_fail_delay = TimeSpan.FromSeconds(maelstromSettings.MaxWaitPeriod);
     }
 
     /// <summary>
@@ -444,9 +647,7 @@ public class MoonTelemetry {
             [Token(Token = "0x600006F")]
             [Address(RVA = "0x7EFE0D0", Offset = "0x7EFCED0", VA = "0x187EFE0D0")]
             get {
-                bool c;
-                c = default(bool);
-                return c;
+                return m_isProcessing;
             }
         }
 
@@ -455,10 +656,12 @@ public class MoonTelemetry {
             [Token(Token = "0x6000070")]
             [Address(RVA = "0x7EFE0E0", Offset = "0x7EFCEE0", VA = "0x187EFE0E0")]
             get {
-                bool c;
-                c = default(bool);
-                return c;
+                return !m_isProcessing && !Done && !ShouldRetry;
             }
+        }
+
+        public SendRequestData(string body) {
+            m_body = body;
         }
 
         /// <summary>
@@ -468,12 +671,20 @@ public class MoonTelemetry {
         [Token(Token = "0x6000072")]
         [Address(RVA = "0x7EFE0F0", Offset = "0x7EFCEF0", VA = "0x187EFE0F0")]
         public void Send([System.Runtime.InteropServices.Optional] Action<MoonTelemetrySendCallback> callback) {
+            m_isProcessing = true;
+            GetRequest().Send(MoonTelemetryWebConfig.Communicator, result => {
+                callback?.Invoke(result);
+                m_isProcessing = false;
+            });
         }
 
         [Token(Token = "0x6000073")]
         [Address(RVA = "0x7EFE290", Offset = "0x7EFD090", VA = "0x187EFE290")]
         private MoonTelemetrySendRequest GetRequest() {
-            return null;
+            if (m_request == null) {
+                m_request = new MoonTelemetrySendRequest(Encoding.UTF8.GetBytes(m_body));
+            }
+            return m_request;
         }
     }
 }
@@ -493,17 +704,19 @@ public static class PlayFabSendingProxy {
         [Token(Token = "0x600007C")]
         [Address(RVA = "0x7EFE890", Offset = "0x7EFD690", VA = "0x187EFE890")]
         get {
-            return null;
+            return m_proxy;
         }
         [Token(Token = "0x600007D")]
         [Address(RVA = "0x7EFE8D0", Offset = "0x7EFD6D0", VA = "0x187EFE8D0")]
         set {
+            m_proxy = value;
         }
     }
 
     [Token(Token = "0x600007E")]
     [Address(RVA = "0x7EFE920", Offset = "0x7EFD720", VA = "0x187EFE920")]
     public static void Send(MoonTelemetryEvent moonTelemetryEvent) {
+        m_proxy?.Invoke(moonTelemetryEvent);
     }
 }
 
@@ -527,10 +740,12 @@ public class PlaymodeUpdateDelegate : MonoBehaviour {
         [Token(Token = "0x600007F")]
         [Address(RVA = "0x7EFE980", Offset = "0x7EFD780", VA = "0x187EFE980")]
         add {
+            s_onPlaymodeUpdate += value;
         }
         [Token(Token = "0x6000080")]
         [Address(RVA = "0x7EFEA70", Offset = "0x7EFD870", VA = "0x187EFEA70")]
         remove {
+            s_onPlaymodeUpdate -= value;
         }
     }
 
@@ -539,7 +754,12 @@ public class PlaymodeUpdateDelegate : MonoBehaviour {
         [Token(Token = "0x6000081")]
         [Address(RVA = "0x7EFEB60", Offset = "0x7EFD960", VA = "0x187EFEB60")]
         get {
-            return null;
+            if (s_instance == null) {
+                var gameObject = new GameObject("PlaymodeUpdateDelegate");
+                s_instance = gameObject.AddComponent<PlaymodeUpdateDelegate>();
+                DontDestroyOnLoad(gameObject);
+            }
+            return s_instance;
         }
     }
 
@@ -551,6 +771,7 @@ public class PlaymodeUpdateDelegate : MonoBehaviour {
     [Token(Token = "0x6000083")]
     [Address(RVA = "0x7EFEE80", Offset = "0x7EFDC80", VA = "0x187EFEE80")]
     private void Update() {
+        s_onPlaymodeUpdate?.Invoke();
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace Moon.Network.Web
 {
@@ -13,13 +14,28 @@ namespace Moon.Network.Web
         bool m_ignoreNullValues;
         public bool IgnoreNullValues { get { return m_ignoreNullValues; } set { m_ignoreNullValues = value; } }
         public abstract byte[] Data { get; }
-        public Dictionary<string, object> Body => null;
+        public Dictionary<string, object> Body => m_body;
 
         /// <summary>
         /// The body comes from this request, so set it before reading Data.
         /// </summary>
         public void SetRequest(IRequest request) { m_request = request; }
-        protected virtual void CreateBody() { }
-        private void AddToBody(string key, object value) { }
+        protected virtual void CreateBody()
+        {
+            m_body = new Dictionary<string, object>();
+            for (var type = m_request.GetType(); type != null; type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var param = field.GetCustomAttribute<ParamAttribute>();
+                    if (param != null)
+                        AddToBody(param.Name, field.GetValue(m_request));
+                }
+        }
+
+        private void AddToBody(string key, object value)
+        {
+            if (value != null || !m_ignoreNullValues)
+                m_body[key] = value;
+        }
     }
 }

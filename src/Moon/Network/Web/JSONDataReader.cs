@@ -1,3 +1,5 @@
+using System.Text.Json;
+
 namespace Moon.Network.Web
 {
     /// <summary>
@@ -6,6 +8,13 @@ namespace Moon.Network.Web
     public class JSONDataReader : AttributesBasedDataReader
     {
         public JSONDataReader() { }
-        public override byte[] Data => null;
+        public override byte[] Data
+        {
+            get
+            {
+                CreateBody();
+                return JsonSerializer.SerializeToUtf8Bytes(m_body);
+            }
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.Json;
 
 namespace Moon.Network.Web
 {
@@ -12,14 +14,61 @@ namespace Moon.Network.Web
         IRequestCallback m_result;
 
         public void SetResult(IRequestCallback result) { m_result = result; }
-        public void Parse(byte[] data) { }
-        public void Parse(object data, ref object holder) { }
-        public void Parse(Dictionary<string, object> data, ref object holder) { }
+        public void Parse(byte[] data)
+        {
+            object holder = m_result;
+            Parse(JsonSerializer.Deserialize<JsonElement>(data), ref holder);
+        }
+
+        public void Parse(object data, ref object holder)
+        {
+            Parse(((JsonElement)data).Deserialize<Dictionary<string, object>>(), ref holder);
+        }
+
+        public void Parse(Dictionary<string, object> data, ref object holder)
+        {
+            foreach (var pair in data)
+            {
+                var field = GetFieldByName(pair.Key, ref holder);
+                if (field != null)
+                    field.SetValue(holder, GetValue(pair.Value, field.FieldType));
+            }
+        }
+
         /// <summary>
         /// Virtual so subclasses can change how raw JSON values become field types.
         /// </summary>
-        public virtual object GetValue(object filedValue, Type type) { return null; }
-        public FieldInfo GetFieldByName(string filedName, ref object holder) { return null; }
-        protected object GetDefaultValue(Type t) { return null; }
+        public virtual object GetValue(object filedValue, Type type)
+        {
+            var element = (JsonElement)filedValue;
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Null:
+                    return GetDefaultValue(type);
+                case JsonValueKind.Object:
+                    var nested = Activator.CreateInstance(type);
+                    Parse(element, ref nested);
+                    return nested;
+                case JsonValueKind.Array:
+                    var itemType = type.GetGenericArguments()[0];
+                    var list = (IList)Activator.CreateInstance(type);
+                    foreach (var item in element.EnumerateArray())
+                        list.Add(GetValue(item, itemType));
+                    return list;
+                default:
+                    return element.Deserialize(type);
+            }
+        }
+
+        public FieldInfo GetFieldByName(string filedName, ref object holder)
+        {
+            for (var type = holder.GetType(); type != null; type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (field.GetCustomAttribute<ParamAttribute>()?.Name == filedName)
+                        return field;
+            return null;
+        }
+
+        protected object GetDefaultValue(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO.Compression;
+using System.Text.Json;
 
 namespace Moon.Network.Web
 {
@@ -9,7 +11,17 @@ namespace Moon.Network.Web
         /// <summary>
         /// Overload that takes a query string.
         /// </summary>
-        public KustoDataReader(string query) { }
-        public override byte[] Data => null;
+        public KustoDataReader(string query) { m_query = query; }
+        public override byte[] Data
+        {
+            get
+            {
+                if (m_query == null)
+                    CreateBody();
+                else
+                    m_body = new Dictionary<string, object> { { "db", MoonTelemetryKustoWebConfig.InitialCatalog }, { "csl", m_query } };
+                return JsonSerializer.SerializeToUtf8Bytes(m_body);
+            }
+        }
     }
 }

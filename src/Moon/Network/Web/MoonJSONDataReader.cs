@@ -4,12 +4,16 @@ namespace Moon.Network.Web
     {
         byte[] m_data;
         int m_dataLength;
-        public int DataLength { get; }
+        public int DataLength => m_dataLength;
         public MoonJSONDataReader() { }
         /// <summary>
         /// dataLength marks how many bytes of data are valid.
         /// </summary>
-        public MoonJSONDataReader(byte[] data, int dataLength) { }
-        public override byte[] Data => null;
+        public MoonJSONDataReader(byte[] data, int dataLength)
+        {
+            m_data = data;
+            m_dataLength = dataLength;
+        }
+        public override byte[] Data => m_data?[..m_dataLength];
     }
 }

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Moon.JsonBuilder;
 using Moon.Network.Web;
+using Moon.Telemetry.Web;
 
 public class RetriveActionStates : SwaggerRequest<ActionStatesCallback>
 {
@@ -8,11 +10,19 @@ public class RetriveActionStates : SwaggerRequest<ActionStatesCallback>
     /// Unlike the replay paths, this one has no trailing slash.
     /// </summary>
     private const string PATH = "/api/status";
+
+    public RetriveActionStates() { Path = PATH; }
 }
 
 public class WipeReplay : SwaggerRequest<StatusCallback>
 {
     private const string PATH = "/api/replay/";
+
+    public WipeReplay(string player)
+    {
+        Path = PATH + player;
+        Method = Method.DELETE;
+    }
 }
 
 public class GetReplays : SwaggerRequest<GetReplaysCallback>
@@ -22,11 +32,15 @@ public class GetReplays : SwaggerRequest<GetReplaysCallback>
     /// only in class and callback type.
     /// </summary>
     private const string PATH = "/api/replay/";
+
+    public GetReplays() { Path = PATH; }
 }
 
 public class GetReplay : SwaggerRequest<GetReplayCallback>
 {
     private const string PATH = "/api/replay/";
+
+    public GetReplay(string player) { Path = PATH + player; }
 }
 
 public class AddReplay : SwaggerRequest<StatusCallback>
@@ -36,6 +50,44 @@ public class AddReplay : SwaggerRequest<StatusCallback>
     [Param("replay")]private string m_replay;
     
     private const string PATH = "/api/replay/";
+
+    public AddReplay(string player, float duration, string replay)
+    {
+        m_player = player;
+        m_duration = duration;
+        m_replay = replay;
+        Path = PATH;
+        Method = Method.POST;
+    }
+}
+
+public class StatusCallback : MoonTelemetryCallback
+{
+    [Param("status")] public string Status;
+}
+
+public class ActionStatesCallback : MoonTelemetryCallback
+{
+    [Param("status")] public string Status;
+    [Param("replays")] public int Replays;
+}
+
+public class GetReplayCallback : MoonTelemetryCallback
+{
+    [Param("player")] public string Player;
+    [Param("duration")] public float Duration;
+    [Param("replay")] public string Replay;
+}
+
+public class GetReplaysCallback : MoonTelemetryCallback
+{
+    public class Entry
+    {
+        [Param("player")] public string Player;
+        [Param("duration")] public float Duration;
+    }
+
+    [Param("replays")] public List<Entry> Replays;
 }
 
 public interface ICompatibleDataEvent<T>

@@ -7,11 +7,17 @@ namespace Moon.Telemetry.Web
     public class MoonTelemetryCallback : RequestCallback
     {
         public MoonTelemetryCallback () { }
-        public SwaggerJSONParser Parser => null;
+        public SwaggerJSONParser Parser => new SwaggerJSONParser();
+        public Exception Error { get; private set; }
 
-        public override void OnResult(byte[] data) { }
+        public override void OnResult(byte[] data)
+        {
+            var parser = Parser;
+            parser.SetResult(this);
+            parser.Parse(data);
+        }
 
-        public override void OnError(Exception e) { }
+        public override void OnError(Exception e) { Error = e; }
     }
 
     /// <summary>
@@ -19,6 +25,11 @@ namespace Moon.Telemetry.Web
     /// </summary>
     public abstract class MoonTelemetryRequest<T> : Request<T> where T : IRequestCallback, new()
     {
-        public MoonTelemetryRequest() { }
+        public MoonTelemetryRequest()
+        {
+            Method = Method.POST;
+            Headers = MoonTelemetryWebConfig.HEADERS;
+            DataReader = new JSONDataReader();
+        }
     }
 }

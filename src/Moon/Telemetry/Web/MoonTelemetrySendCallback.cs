@@ -10,6 +10,6 @@ namespace Moon.Telemetry.Web
         [Param("status")]
 		public string Status;
 
-        public override void OnResult(byte[] data) { }
+        public override void OnResult(byte[] data) { base.OnResult(data); }
     }
 }

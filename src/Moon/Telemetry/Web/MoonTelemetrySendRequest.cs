@@ -1,4 +1,5 @@
 using Moon.Network.Web;
+using System.IO;
 using System.IO.Compression;
 
 namespace Moon.Telemetry.Web
@@ -12,6 +13,19 @@ namespace Moon.Telemetry.Web
         [Param("events")]
         byte[] m_events;
 
-        public byte[] Compress(byte[] rawData) { return null; }
+        public MoonTelemetrySendRequest(byte[] batch)
+        {
+            PATH = "/api/events";
+            Path = PATH;
+            m_events = Compress(batch);
+        }
+
+        public byte[] Compress(byte[] rawData)
+        {
+            var output = new MemoryStream();
+            using (var gzip = new GZipStream(output, CompressionMode.Compress))
+                gzip.Write(rawData, 0, rawData.Length);
+            return output.ToArray();
+        }
     }
 }
