@@ -51,12 +51,13 @@ public class StandInServer
 
     void Answer(HttpListenerContext context)
     {
-        string path = context.Request.Url.AbsolutePath;
+        string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
         string method = context.Request.HttpMethod;
         string body = new StreamReader(context.Request.InputStream).ReadToEnd();
         int status = 200;
         object reply = new { status = "ok" };
         lock (m_replays)
+        try
         {
             if (path.EndsWith("/oauth2/token"))
                 reply = new { access_token = Token(HttpUtility.ParseQueryString(body)["client_id"]) };
@@ -83,6 +84,11 @@ public class StandInServer
                 status = 404;
                 reply = new { status = "not found" };
             }
+        }
+        catch (Exception e)
+        {
+            status = 500;
+            reply = new { status = e.Message };
         }
         var data = JsonSerializer.SerializeToUtf8Bytes(reply);
         context.Response.StatusCode = status;
