@@ -140,6 +140,7 @@ public class MoonTelemetry {
     [Token(Token = "0x4000053")]
     [FieldOffset(Offset = "0xD0")]
     private static Dictionary<int, int> m_responseCodesCount;
+    private static readonly JsonSerializerOptions s_eventJsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
     [Token(Token = "0x600004D")]
     [Address(RVA = "0x7EFAAC0", Offset = "0x7EF98C0", VA = "0x187EFAAC0")]
@@ -305,7 +306,7 @@ public class MoonTelemetry {
                     var slot = new Slot();
                     ((ITelemetrySerializable)pending.body).Serialize(slot);
                     pending.body = JsonNode.Parse(slot.ToString());
-                    eventBatchBuilder.Append(s_eventsInBatch == 0 ? "" : ",").Append(JsonSerializer.Serialize(pending, new JsonSerializerOptions { IncludeFields = true }));
+                    eventBatchBuilder.Append(s_eventsInBatch == 0 ? "" : ",").Append(JsonSerializer.Serialize(pending, s_eventJsonOptions));
                 }
                 var data = new SendRequestData(eventBatchBuilder.Append(']').ToString());
 

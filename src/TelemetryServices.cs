@@ -19,7 +19,6 @@ public class ReportedAssert : MoonTelemetryEvent, IDataEvent
 
 	public override void SynchronousInitialize()
 	{
-		BuildNumberString = ClientInformation.Revision;
 	}
 
 	public override void AsynchronousInitialize()

@@ -88,6 +88,7 @@ public class TelemetryTests
         {
             MoonTelemetry.Send(Event("failing event"));
             Assert.True(Game.FramesUntil(() => MoonTelemetry.ResponseCodesCount.GetValueOrDefault(500) - before == 4));
+            Assert.False(Game.FramesUntil(() => MoonTelemetry.ResponseCodesCount.GetValueOrDefault(500) - before > 4, 3));
         }
         finally
         {

@@ -57,38 +57,40 @@ public class StandInServer
         int status = 200;
         object reply = new { status = "ok" };
         lock (m_replays)
-        try
         {
-            if (path.EndsWith("/oauth2/token"))
-                reply = new { access_token = Token(HttpUtility.ParseQueryString(body)["client_id"]) };
-            else if (path == "/api/events")
-                Receive(JsonDocument.Parse(body).RootElement.GetProperty("events").GetBytesFromBase64());
-            else if (path == "/api/status")
-                reply = new { status = "ok", replays = m_replays.Count };
-            else if (path == "/api/replay/" && method == "POST")
+            try
             {
-                var replay = JsonDocument.Parse(body).RootElement.Clone();
-                m_replays[replay.GetProperty("player").GetString()] = replay;
-            }
-            else if (path == "/api/replay/")
-                reply = new { replays = m_replays.Values.ToList() };
-            else if (path.StartsWith("/api/replay/") && m_replays.TryGetValue(path.Substring("/api/replay/".Length), out var found))
-            {
-                if (method == "DELETE")
-                    m_replays.Remove(path.Substring("/api/replay/".Length));
+                if (path.EndsWith("/oauth2/token"))
+                    reply = new { access_token = Token(HttpUtility.ParseQueryString(body)["client_id"]) };
+                else if (path == "/api/events")
+                    Receive(JsonDocument.Parse(body).RootElement.GetProperty("events").GetBytesFromBase64());
+                else if (path == "/api/status")
+                    reply = new { status = "ok", replays = m_replays.Count };
+                else if (path == "/api/replay/" && method == "POST")
+                {
+                    var replay = JsonDocument.Parse(body).RootElement.Clone();
+                    m_replays[replay.GetProperty("player").GetString()] = replay;
+                }
+                else if (path == "/api/replay/")
+                    reply = new { replays = m_replays.Values.ToList() };
+                else if (path.StartsWith("/api/replay/") && m_replays.TryGetValue(path.Substring("/api/replay/".Length), out var found))
+                {
+                    if (method == "DELETE")
+                        m_replays.Remove(path.Substring("/api/replay/".Length));
+                    else
+                        reply = found;
+                }
                 else
-                    reply = found;
+                {
+                    status = 404;
+                    reply = new { status = "not found" };
+                }
             }
-            else
+            catch (Exception e)
             {
-                status = 404;
-                reply = new { status = "not found" };
+                status = 500;
+                reply = new { status = e.Message };
             }
-        }
-        catch (Exception e)
-        {
-            status = 500;
-            reply = new { status = e.Message };
         }
         var data = JsonSerializer.SerializeToUtf8Bytes(reply);
         context.Response.StatusCode = status;
