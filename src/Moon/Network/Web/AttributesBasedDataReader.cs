@@ -23,13 +23,8 @@ namespace Moon.Network.Web
         protected virtual void CreateBody()
         {
             m_body = new Dictionary<string, object>();
-            for (var type = m_request.GetType(); type != null; type = type.BaseType)
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    var param = field.GetCustomAttribute<ParamAttribute>();
-                    if (param != null)
-                        AddToBody(param.Name, field.GetValue(m_request));
-                }
+            foreach (var field in ParamAttribute.FieldsOf(m_request.GetType()))
+                AddToBody(field.GetCustomAttribute<ParamAttribute>().Name, field.GetValue(m_request));
         }
 
         private void AddToBody(string key, object value)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 
@@ -62,11 +63,7 @@ namespace Moon.Network.Web
 
         public FieldInfo GetFieldByName(string filedName, ref object holder)
         {
-            for (var type = holder.GetType(); type != null; type = type.BaseType)
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (field.GetCustomAttribute<ParamAttribute>()?.Name == filedName)
-                        return field;
-            return null;
+            return ParamAttribute.FieldsOf(holder.GetType()).FirstOrDefault(field => field.GetCustomAttribute<ParamAttribute>().Name == filedName);
         }
 
         protected object GetDefaultValue(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
