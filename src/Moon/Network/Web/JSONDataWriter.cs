@@ -39,9 +39,9 @@ namespace Moon.Network.Web
         /// <summary>
         /// Virtual so subclasses can change how raw JSON values become field types.
         /// </summary>
-        public virtual object GetValue(object filedValue, Type type)
+        public virtual object GetValue(object fieldValue, Type type)
         {
-            var element = (JsonElement)filedValue;
+            var element = (JsonElement)fieldValue;
             switch (element.ValueKind)
             {
                 case JsonValueKind.Null:
@@ -61,9 +61,9 @@ namespace Moon.Network.Web
             }
         }
 
-        public FieldInfo GetFieldByName(string filedName, ref object holder)
+        public FieldInfo GetFieldByName(string fieldName, ref object holder)
         {
-            return ParamAttribute.FieldsOf(holder.GetType()).FirstOrDefault(field => field.GetCustomAttribute<ParamAttribute>().Name == filedName);
+            return ParamAttribute.FieldsOf(holder.GetType()).FirstOrDefault(field => field.GetCustomAttribute<ParamAttribute>().Name == fieldName);
         }
 
         protected object GetDefaultValue(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }

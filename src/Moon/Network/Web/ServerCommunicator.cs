@@ -57,7 +57,7 @@ namespace Moon.Network.Web
             m_url += (m_url.Contains('?') ? "&" : "?") + Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(value);
         }
         public void AddHeader(string key, string value = null) { m_headers[key] = value; }
-        public abstract void Send(Method methods, Action<WebResponse> callback);
+        public abstract void Send(Method method, Action<WebResponse> callback);
     }
 
     /// <summary>
@@ -65,13 +65,13 @@ namespace Moon.Network.Web
     /// </summary>
     public class WebClientRequest : WebRequestBase
     {
-        public override void Send(Method methods, Action<WebResponse> callback)
+        public override void Send(Method method, Action<WebResponse> callback)
         {
             var response = new WebResponse();
             try
             {
                 var request = WebRequest.CreateHttp(m_url);
-                request.Method = methods.ToString();
+                request.Method = method.ToString();
                 if (HasTimeout)
                     request.Timeout = (int)(Timeout * 1000);
                 foreach (var header in m_headers)
@@ -107,10 +107,10 @@ namespace Moon.Network.Web
     /// </summary>
     public class BestHTTPRequest : WebRequestBase
     {
-        public override void Send(Method methods, Action<WebResponse> callback)
+        public override void Send(Method method, Action<WebResponse> callback)
         {
-            var method = (HTTPMethods)Enum.Parse(typeof(HTTPMethods), methods.ToString(), true);
-            var request = new HTTPRequest(new Uri(m_url), method, (finished, reply) => callback(new WebResponse
+            var httpMethod = Enum.Parse<HTTPMethods>(method.ToString(), true);
+            var request = new HTTPRequest(new Uri(m_url), httpMethod, (finished, reply) => callback(new WebResponse
             {
                 StatusCode = reply == null ? 0 : reply.StatusCode,
                 Data = reply?.Data,

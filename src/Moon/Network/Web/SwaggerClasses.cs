@@ -19,7 +19,7 @@ namespace Moon.Network.Web
         /// The value may be omitted and then defaults to null.
         /// </summary>
         void AddHeader(string key, string value = null);
-        void Send(Method methods, Action<WebResponse> callback);
+        void Send(Method method, Action<WebResponse> callback);
         bool HasTimeout { get; }
         float Timeout { get; }
     }

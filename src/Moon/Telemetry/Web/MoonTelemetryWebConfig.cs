@@ -41,7 +41,7 @@ namespace Moon.Telemetry.Web
                 return;
             s_isInited = true;
             MoonTelemetry.OnStartThread += OnStartThreadHandler;
-            MoonTelemetry.OnStopThread += OnStopThreadhandler;
+            MoonTelemetry.OnStopThread += OnStopThreadHandler;
         }
 
         static void OnStartThreadHandler()
@@ -51,7 +51,7 @@ namespace Moon.Telemetry.Web
             s_communicator = new ServerCommunicator(SERVER_URL, s_impl);
         }
         
-        static void OnStopThreadhandler()
+        static void OnStopThreadHandler()
         {
             s_communicator = null;
             if (s_impl == WebImpl.BestHTTP)
