@@ -671,7 +671,7 @@ public class MoonTelemetry {
         /// </summary>
         [Token(Token = "0x6000072")]
         [Address(RVA = "0x7EFE0F0", Offset = "0x7EFCEF0", VA = "0x187EFE0F0")]
-        public void Send([System.Runtime.InteropServices.Optional] Action<MoonTelemetrySendCallback> callback) {
+        public void Send(Action<MoonTelemetrySendCallback> callback = null) {
             m_isProcessing = true;
             GetRequest().Send(MoonTelemetryWebConfig.Communicator, result => {
                 callback?.Invoke(result);
