@@ -15,12 +15,12 @@ using System.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
-/// <summary>
-/// Unlike the constants below, this is a mutable static field, so it can be changed at runtime
-/// without recompiling callers.
-/// </summary>
 [Token(Token = "0x2000019")]
 public class MoonTelemetry {
+    /// <summary>
+    /// Unlike the constants below, this is a mutable static field, so it can be changed at runtime
+    /// without recompiling callers.
+    /// </summary>
     [Token(Token = "0x400002F")]
     [FieldOffset(Offset = "0x0")]
     public static int DEBUG_RESPONSE_CODE;
