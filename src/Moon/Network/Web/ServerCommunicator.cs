@@ -73,7 +73,7 @@ namespace Moon.Network.Web
                 var request = WebRequest.CreateHttp(m_url);
                 request.Method = method.ToString();
                 if (HasTimeout)
-                    request.Timeout = (int)(Timeout * 1000);
+                    request.Timeout = (int)(Timeout * TimeSpan.MillisecondsPerSecond);
                 foreach (var header in m_headers)
                     request.Headers[header.Key] = header.Value;
                 if (m_data != null)
